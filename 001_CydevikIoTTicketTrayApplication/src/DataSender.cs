@@ -296,17 +296,17 @@ namespace Cydevik.IoTTicket.Tray.Application
             // Register plugins
             foreach (IIoTTicketPlugin plugin in _pluginRegistry.Plugins)
             {
-                // A plugin that already has a device id is kept without checking the disabled list
-                // or the server.
+                if (disabledPlugins.Contains(plugin.PluginName))
+                {
+                    Trace.WriteLine(string.Format("Plugin '{0}' is disabled. Skipping registration.", plugin.PluginName));
+                    continue;
+                }
+                // An enabled plugin that already has a device id is kept without checking the
+                // server.
                 if (!string.IsNullOrEmpty(plugin.DeviceId))
                 {
                     Trace.WriteLine(string.Format("Plugin '{0}' have device id {1}", plugin.PluginName, plugin.DeviceId));
                     _successfullyRegisteredPlugins.Add(plugin);
-                    continue;
-                }
-                if (disabledPlugins.Contains(plugin.PluginName))
-                {
-                    Trace.WriteLine(string.Format("Plugin '{0}' is disabled. Skipping registration.", plugin.PluginName));
                     continue;
                 }
                 try

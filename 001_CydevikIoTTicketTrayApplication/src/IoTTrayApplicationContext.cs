@@ -139,7 +139,12 @@ namespace Cydevik.IoTTicket.Tray.Application
         if( new UserCredentialsDialog().ShowDialog() == DialogResult.OK )
         {
           SecureCredentials credential = CredentialHandler.GetCredentials();
-          if( credential != null )
+          if( _dataSender == null )
+          {
+            // No sender yet when the credentials were cancelled at the start: set it up as then.
+            SetupDataSender();
+          }
+          else if( credential != null )
           {
             await _dataSender.ChangeCredentialsAsync( credential );
           }
@@ -153,8 +158,9 @@ namespace Cydevik.IoTTicket.Tray.Application
         if( settingsForm.ShowDialog() == DialogResult.OK )
         {
           // Re-initializing applies changed enabled states before a new DataSender is built with
-          // the saved interval and started.
+          // the saved interval and started. The running sender stops first, or its loop goes on.
           _pluginRegistry.InitPlugins();
+          this.Stop();
           this.SetupDataSender();
         }
       } );
