@@ -161,13 +161,22 @@ namespace Cydevik.IoTTicket.Tray.Plugin.ComputerMonitoring
                 }
             }
             
-            PowerStatus status = SystemInformation.PowerStatus;
-            // Skipping NoSystemBattery keeps desktops from reporting meaningless battery values.
-            if (status.BatteryChargeStatus != BatteryChargeStatus.NoSystemBattery)
+            PowerStatus status = null;
+            try
             {
-                // BatteryLifePercent is a fraction from 0 to 1, so half charge sends 0.5 while the
-                // unit says %; an unknown level is reported by Windows as 2.55.
-                float percent = status.BatteryLifePercent;
+                // Mono's X11 driver doesn't implement PowerStatus; the battery values are skipped.
+                status = SystemInformation.PowerStatus;
+            }
+            catch (Exception x)
+            {
+                Trace.WriteLine(string.Format("Couldn't read power status because {0}", x.Message));
+            }
+            // Skipping NoSystemBattery keeps desktops from reporting meaningless battery values.
+            if (status != null && status.BatteryChargeStatus != BatteryChargeStatus.NoSystemBattery)
+            {
+                // BatteryLifePercent is a fraction from 0 to 1, scaled by 100 for the unit %; an
+                // unknown level is reported by Windows as 2.55, so it is sent as 255.
+                float percent = status.BatteryLifePercent * 100;
                 BatteryChargeStatus chargeStatus = status.BatteryChargeStatus;
                 // Remaining seconds, or -1 when unknown, which is the case while running on AC
                 // power.

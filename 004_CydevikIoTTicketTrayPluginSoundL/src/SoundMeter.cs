@@ -58,11 +58,11 @@ namespace Cydevik.IoTTicket.Tray.Plugin.SoundLevel
 
 					var cnt = 2;
 					var name = device.FriendlyName;
-					// A repeated name gets a suffix. A second "Speakers" becomes "Speakers(2)". A
-					// third goes "Speakers(2)" first and ends up as "Speakers(2)(3)".
+					// A repeated name gets a suffix. A second "Speakers" becomes "Speakers(2)" and a
+					// third "Speakers(3)".
 					while (values.Any(v => v.Name == name))
 					{
-						name += string.Format("({0})", cnt++);
+						name = device.FriendlyName + string.Format("({0})", cnt++);
 					}
 
 					// MasterPeakValue runs from 0 to 1, so a peak of 0.42 is written as 42.
