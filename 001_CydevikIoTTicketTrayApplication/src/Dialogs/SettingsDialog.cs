@@ -48,6 +48,11 @@ namespace Cydevik.IoTTicket.Tray.Application.Dialogs
         lstPlugins.Items.Add( plugin.PluginName );
       }
 
+      if( lstPlugins.Items.Count > 0 )
+      {
+        lstPlugins.SelectedIndex = 0;
+      }
+
       numInterval.Value = Math.Max( numInterval.Minimum, Properties.Settings.Default.Interval );
     }
 
