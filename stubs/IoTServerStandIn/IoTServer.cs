@@ -106,7 +106,7 @@ namespace IoTServerStandIn
             }
             else if (path == "/api/v1/devices/" && request.HttpMethod == "POST")
             {
-                var device = ReadBody(request);
+                var device = JObject.Parse(ReadText(request));
                 var id = Guid.NewGuid().ToString("N");
                 device["deviceId"] = id;
                 _devices.Add(device);
@@ -154,11 +154,6 @@ namespace IoTServerStandIn
             {
                 return reader.ReadToEnd();
             }
-        }
-
-        private static JObject ReadBody(HttpListenerRequest request)
-        {
-            return JObject.Parse(ReadText(request));
         }
 
         private static void WriteJson(HttpListenerResponse response, int status, JToken body)
