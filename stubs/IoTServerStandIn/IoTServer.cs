@@ -55,10 +55,7 @@ namespace IoTServerStandIn
 
                 try
                 {
-                    lock (_devices)
-                    {
-                        Handle(context.Request, context.Response);
-                    }
+                    Handle(context.Request, context.Response);
                 }
                 catch (Exception ex)
                 {

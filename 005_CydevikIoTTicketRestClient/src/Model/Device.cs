@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Newtonsoft.Json;
 
 namespace Cydevik.IoTTicket.RestClient.Model
@@ -58,7 +59,7 @@ namespace Cydevik.IoTTicket.RestClient.Model
 
         public bool ContainsAnyItem
         {
-            get { return Result != null && Result.GetEnumerator().MoveNext(); }
+            get { return Result != null && Result.Any(); }
         }
     }
 }
