@@ -65,16 +65,19 @@ namespace Cydevik.IoTTicket.Tray.Application.Dialogs
     }
 
     /// <summary>
-    /// Hide the form instead of closing it.
+    /// Hide the form instead of closing it, unless the system shuts down.
     /// </summary>
     /// <param name="sender"></param>
     /// <param name="e"></param>
     private void LogDialog_FormClosing( object sender, FormClosingEventArgs e )
     {
-      this.Hide();
       // Cancelling the close keeps this instance and its collected log alive, so the same dialog
-      // can be shown again.
-      e.Cancel = true;
+      // can be shown again. A system shutdown is not held up.
+      if( e.CloseReason != CloseReason.WindowsShutDown )
+      {
+        this.Hide();
+        e.Cancel = true;
+      }
     }
 
     protected override void Dispose( bool disposing )
@@ -82,6 +85,11 @@ namespace Cydevik.IoTTicket.Tray.Application.Dialogs
       if( disposing && components != null )
       {
         components.Dispose();
+      }
+      if( disposing )
+      {
+        // Exit disposes the dialog without closing it, so the listener is removed here as well.
+        LogDialog_FormClosed( this, null );
       }
       base.Dispose( disposing );
     }
