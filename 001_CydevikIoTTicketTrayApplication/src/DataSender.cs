@@ -51,6 +51,8 @@ namespace Cydevik.IoTTicket.Tray.Application
             // The address is joined by plain concatenation, so ServerAddress must end with a slash
             // for "api/v1/" to become a path segment.
             var iotTicketUri = new Uri(Settings.Default.ServerAddress + "api/v1/");
+            // A client replaced on a credentials change is disposed, so its connections are freed.
+            _iotClient?.Dispose();
             _iotClient = new IoTTicketClient(iotTicketUri, credentials.Username, credentials.Password);
         }
 

@@ -158,9 +158,11 @@ namespace Cydevik.IoTTicket.Tray.Application
         if( settingsForm.ShowDialog() == DialogResult.OK )
         {
           // Re-initializing applies changed enabled states before a new DataSender is built with
-          // the saved interval and started. The running sender stops first, or its loop goes on.
+          // the saved interval and started. The running sender stops first, or its loop goes on,
+          // and is disposed with its client.
           _pluginRegistry.InitPlugins();
           this.Stop();
+          _dataSender?.Dispose();
           this.SetupDataSender();
         }
       } );
