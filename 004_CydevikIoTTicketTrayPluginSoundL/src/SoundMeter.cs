@@ -32,7 +32,8 @@ namespace Cydevik.IoTTicket.Tray.Plugin.SoundLevel
 			// Invoke runs synchronously, so values is complete before the return.
 			System.Windows.Threading.Dispatcher.CurrentDispatcher.Invoke(() =>
 			{
-				var audioEndpoints = new MMDeviceEnumerator().EnumerateAudioEndPoints(DataFlow.All, DeviceState.Active);
+				var enumerator = new MMDeviceEnumerator();
+				var audioEndpoints = enumerator.EnumerateAudioEndPoints(DataFlow.All, DeviceState.Active);
 				var devices = new List<MMDevice>();
 				foreach (var item in audioEndpoints)
 				{
@@ -41,7 +42,7 @@ namespace Cydevik.IoTTicket.Tray.Plugin.SoundLevel
 				foreach (var device in devices)
 				{
 					// On cancellation, the values gathered so far are still returned.
-					if (cancellationToken.IsCancellationRequested) return;
+					if (cancellationToken.IsCancellationRequested) break;
 
 					WasapiCapture capture = null;
 					if (device.DataFlow == DataFlow.Capture)
@@ -79,6 +80,9 @@ namespace Cydevik.IoTTicket.Tray.Plugin.SoundLevel
 						capture.Dispose();
 					}
 				}
+				// The endpoints and the enumerator hold COM objects, released once every meter is read.
+				devices.ForEach(d => d.Dispose());
+				enumerator.Dispose();
 			});
 			return values;
 		}
