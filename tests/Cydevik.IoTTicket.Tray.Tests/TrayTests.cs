@@ -72,7 +72,7 @@ namespace Cydevik.IoTTicket.Tray.Tests
                 Assert.Equal(DialogResult.OK, dialog.DialogResult);
             }
 
-            Assert.Equal(new[] { plugin.PluginName }, Settings.Default.DisabledPlugins.Where(p => p != null));
+            Assert.Equal(new[] { plugin.PluginName }, Settings.Default.DisabledPlugins);
             Assert.Equal(7, Settings.Default.Interval);
             Assert.True(plugin.SettingsControl.Saved);
         }

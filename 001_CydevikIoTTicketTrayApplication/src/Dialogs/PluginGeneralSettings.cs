@@ -54,7 +54,7 @@ namespace Cydevik.IoTTicket.Tray.Application.Dialogs
     /// </summary>
     internal void SaveSettings()
     {
-      var disabledPlugins = new HashSet<string>( Properties.Settings.Default.DisabledPlugins ?? new string[1] );
+      var disabledPlugins = new HashSet<string>( Properties.Settings.Default.DisabledPlugins ?? new string[0] );
 
       // The list changes only when the checkbox disagrees with the saved state. Other plugins'
       // entries are left as they are.
