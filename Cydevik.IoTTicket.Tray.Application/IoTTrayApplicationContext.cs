@@ -134,7 +134,7 @@ namespace Cydevik.IoTTicket.Tray.Application
     private void SetupTrayIcon()
     {
       var exitMenuItem    = new MenuItem( "Exit",             Exit );
-      var logoutMenuItem  = new MenuItem( "Edit Credentials", async ( sender, args ) =>
+      var editCredentialsMenuItem = new MenuItem( "Edit Credentials", async ( sender, args ) =>
       {
         if( new UserCredentialsDialog().ShowDialog() == DialogResult.OK )
         {
@@ -201,7 +201,7 @@ namespace Cydevik.IoTTicket.Tray.Application
         {
           openDashboardMenuItem,
           menuItemSeparator0,
-          logoutMenuItem,
+          editCredentialsMenuItem,
           settingsMenuItem,
           menuItemSeparator1,
           _startMenuItem,
