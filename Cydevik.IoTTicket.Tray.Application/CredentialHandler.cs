@@ -40,8 +40,7 @@ namespace Cydevik.IoTTicket.Tray.Application
       // being built as one whole managed string here.
       Encoding.UTF8.GetString(decryptedData).ToList().ForEach(password.AppendChar);
 
-      var credential = new SecureCredentials { Username = username, Password = password };
-      return credential;
+      return new SecureCredentials { Username = username, Password = password };
     }
 
     /// <summary>
@@ -72,13 +71,11 @@ namespace Cydevik.IoTTicket.Tray.Application
       var dataToEncrypt = Encoding.UTF8.GetBytes(credential.Password);
       var encryptionEntropy = GenerateEntropy();
       var encryptedData = ProtectedData.Protect(dataToEncrypt, encryptionEntropy, DataProtectionScope.CurrentUser);
-      var encryptedPassword = new EncryptedPassword
+      return new EncryptedPassword
       {
         Password = Convert.ToBase64String(encryptedData),
         Entropy = Convert.ToBase64String(encryptionEntropy)
       };
-
-      return encryptedPassword;
     }
 
     /// <summary>

@@ -120,7 +120,7 @@ namespace Cydevik.IoTTicket.Tray.Application
         {
           lock( _trayMenuLock )
           {
-            _notifyIcon.Text = $"Sending data";
+            _notifyIcon.Text = "Sending data";
             _notifyIcon.Icon = Icons.Ok;
           }
         }

@@ -48,7 +48,7 @@ namespace Cydevik.IoTTicket.Tray.Application
     /// </summary>
     public void InitPlugins()
     {
-      Trace.WriteLine( $"Initializing plugins" );
+      Trace.WriteLine( "Initializing plugins" );
 
       foreach( var plugin in this.Plugins )
       {

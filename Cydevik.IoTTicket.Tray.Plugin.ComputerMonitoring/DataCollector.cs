@@ -90,7 +90,7 @@ namespace Cydevik.IoTTicket.Tray.Plugin.ComputerMonitoring
 
         public override DeviceInfo GetDeviceToRegister()
         {
-            DeviceInfo info = new DeviceInfo()
+            return new DeviceInfo()
             {
                 Manufacturer = "N/A",
                 Type = "Tray Plugin",
@@ -101,7 +101,6 @@ namespace Cydevik.IoTTicket.Tray.Plugin.ComputerMonitoring
                     new DeviceInfoAttribute("Processor count", Environment.ProcessorCount.ToString(CultureInfo.InvariantCulture))
                 }
             };
-            return info;
         }
 
         public override IEnumerable<WritableValue> GetValuesToWrite(System.Threading.CancellationToken cancellationToken)
@@ -209,7 +208,7 @@ namespace Cydevik.IoTTicket.Tray.Plugin.ComputerMonitoring
                 Value = _isWorkstationLocked,
             });
 
-            return list.AsEnumerable();
+            return list;
         }
 
         #endregion
